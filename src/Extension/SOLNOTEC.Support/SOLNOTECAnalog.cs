@@ -3,6 +3,8 @@ using System.Timers;
 
 namespace SOLNOTEC.Support {
 
+   public delegate void SOLNOTECAnalogChanged(ushort value);
+
    public class SOLNOTECAnalog : IDisposable {
 
       public event SOLNOTECAnalogChanged onAnalog;
@@ -122,11 +124,12 @@ namespace SOLNOTEC.Support {
                      return;
                   }
                   while (steps-- > 0) {
-                     if (tryAdvanceValue(up) == false) {
+                     if (tryAdvanceValue(up) == false || analogValue == target) {
                         advancePressGeneration();
                         break;
                      }
                   }
+                  postAnalogChanges();
                };
                timer.Start();
             }
@@ -149,10 +152,12 @@ namespace SOLNOTEC.Support {
                      return;
                   if (tryAdvanceValue(up) == false) {
                      advancePressGeneration();
+                     postAnalogChanges();
                      return;
                   }
                   timer.Interval = timerIncrement;
                   timer.AutoReset = true;
+                  postAnalogChanges();
                };
                timer.Start();
             }

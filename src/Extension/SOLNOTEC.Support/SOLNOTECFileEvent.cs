@@ -1,4 +1,11 @@
 namespace SOLNOTEC.Support {
+   public enum SOLNOTECFileChange {
+      Created,
+      Changed,
+      Deleted,
+      Renamed
+   }
+
    public class SOLNOTECFileEvent {
 
       public SOLNOTECFileEvent() {

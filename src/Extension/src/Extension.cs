@@ -19,6 +19,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
       const int port = 9;
       const string uiListButtons = "Presets";
       const int maxList = 10;
+      const string className = "Wake On LAN";
 
       Device.CPLLCSDKDeviceButtonList uiButtons;
       Support.SOLNOTECUdp udpClient;
