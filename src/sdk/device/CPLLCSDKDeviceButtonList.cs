@@ -36,12 +36,12 @@ namespace SOLNOTEC.SDK.Device
 
         protected string Name => device.Name;
 
-        protected Action<string> csc()
+        protected Action<string> consoleOutput()
         {
             return message => onConsole?.Invoke(message);
         }
 
-        protected CPLLCSDKDeviceSettings csd()
+        protected CPLLCSDKDeviceSettings deviceSettings()
         {
             return owner.Settings;
         }
@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Device
         protected virtual Extension.CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
             onConsole?.Invoke($"CPLLCSDKDeviceButtonList.newList({Name}, {item})");
-            return new Extension.CPLLCSDKExtensionUIButtonList(csc(), csd().coverType, 100, item, number);
+            return new Extension.CPLLCSDKExtensionUIButtonList(consoleOutput(), deviceSettings().coverType, 100, item, number);
         }
 
         string rowItem(int row)

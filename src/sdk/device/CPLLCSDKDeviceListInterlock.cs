@@ -10,7 +10,7 @@ namespace SOLNOTEC.SDK.Device
         protected override Extension.CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
             onConsole?.Invoke($"CPLLCSDKDeviceListInterlock.newList({Name}, {item})");
-            return new Extension.CPLLCSDKExtensionUIListInterlock(csc(), csd().coverType, 100, item, number);
+            return new Extension.CPLLCSDKExtensionUIListInterlock(consoleOutput(), deviceSettings().coverType, 100, item, number);
         }
         public string Current
         {
