@@ -13,7 +13,7 @@ using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
 
 namespace SOLNOTEC.SDK.WakeOnLan {
-   using log = SOLNOTEC.SDK.Host.CPLLCSDKExtension;
+   using host = SOLNOTEC.SDK.Host.CPLLCSDKExtension;
 
    public class Extension : Host.CPLLCSDKExtension {
       const int port = 9;
@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
       }
 
       public override void Dispose() {
-         onConsole?.Invoke(Strings.Instance + Strings.Dispose + log.Extension + typeof(Extension).Name);
+         onConsole?.Invoke(Strings.Instance + Strings.Dispose + host.Extension + typeof(Extension).Name);
 
          Presets?.Dispose();
          udpClient?.Dispose();
