@@ -120,11 +120,11 @@ namespace SOLNOTEC.SDK.WakeOnLan {
          onConsole?.Invoke(string.Format(Strings.Instance, className, button));
 
          string[] values = uiButtons.getValues(button);
-         string tile = values.Length > 0 ? values[0] : string.Empty;
+         string name = values.Length > 0 ? values[0] : string.Empty;
          byte[] mac = values.Length > 2 ? ParseMac(values[2]) : null;
 
          if (mac == null) {
-            onConsole?.Invoke(Strings.Instance + tile + Strings.invalid_mac);
+            onConsole?.Invoke(Strings.Instance + name + Strings.invalid_mac);
             return;
          }
 
@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
          if (addrText.Length > 0) {
             var explicitAddr = ResolveEndpoint(addrText, port);
             if (explicitAddr == null) {
-               onConsole?.Invoke(Strings.Instance + tile + Strings.unable_to_resolve + addrText + Strings.dot);
+               onConsole?.Invoke(Strings.Instance + name + Strings.unable_to_resolve + addrText + Strings.dot);
             } else {
                targets.Add(explicitAddr);
             }
@@ -148,7 +148,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
             }
          }
 
-         onConsole?.Invoke(string.Format(Strings.Instance, className, tile,
+         onConsole?.Invoke(string.Format(Strings.Instance, className, name,
             Support.SOLNOTECDump.Hex(string.Empty, mac), targets.Count));
       }
 
