@@ -43,7 +43,7 @@ namespace SOLNOTEC.Support {
 
       public void Raise(bool press) {
          if (press) {
-            action(true);
+            startStepping(true);
          } else {
             Stop();
          }
@@ -51,7 +51,7 @@ namespace SOLNOTEC.Support {
 
       public void Lower(bool press) {
          if (press) {
-            action(false);
+            startStepping(false);
          } else {
             Stop();
          }
@@ -140,7 +140,7 @@ namespace SOLNOTEC.Support {
          }
       }
 
-      void action(bool up) {
+      void startStepping(bool up) {
          lock (analogSync) {
             advancePressGeneration();
             int generation = pressGeneration;
