@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
 
       Device.CPLLCSDKDeviceButtonList uiButtons;
       Support.SOLNOTECUdp udpClient;
-      Support.PCQueue<int> Presets;  // button presses
+      Support.PCQueue<int> presses;  // button presses
 
       public Extension(DriverControllerCreationArgs args, DriverImplementationResources resources)
          : base(args, resources, createDevice(), createSettings(), className) {
@@ -35,9 +35,9 @@ namespace SOLNOTEC.SDK.WakeOnLan {
             udpClient.onConsole = isTesting ? toConsole : null;
             udpClient.onException = onException;
 
-            Presets = new Support.PCQueue<int>(className, ThreadPriority.Normal, 100);
-            Presets.onDequeued = onPreset;
-            Presets.onException = onException;
+            presses = new Support.PCQueue<int>(className, ThreadPriority.Normal, 100);
+            presses.onDequeued = onPreset;
+            presses.onException = onException;
 
             uiButtons = new CPLLCSDKDeviceButtonList(this, 
                (SOLNOTECListButtonsDevice)Device, uiListButtons, maxList);
@@ -60,7 +60,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
       public override void Dispose() {
          onConsole?.Invoke(Strings.Instance + Strings.Dispose + host.Extension + typeof(Extension).Name);
 
-         Presets?.Dispose();
+         presses?.Dispose();
          udpClient?.Dispose();
          uiButtons?.Dispose();
 
@@ -111,7 +111,7 @@ namespace SOLNOTEC.SDK.WakeOnLan {
 
       void onButtonPressed(int button) {
          onConsole?.Invoke(string.Format(Strings.Instance, className, button));
-         if (!Presets.TryEnqueue(button)) {
+         if (!presses.TryEnqueue(button)) {
             onConsole?.Invoke(string.Format(Strings.Instance, className, button));
          }
       }
